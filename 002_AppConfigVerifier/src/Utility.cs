@@ -1,0 +1,63 @@
+using System;
+using System.Reflection;
+
+namespace AppConfigVerifier
+{
+    public static class Utility
+    {
+        public static TypeDefinition GetTypeDefinition(string type)
+        {
+            var typeAssembly = type.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return new TypeDefinition(typeAssembly[0],
+                typeAssembly.Length > 1 ? StrToAssemblyName(string.Join(",", typeAssembly, 1, typeAssembly.Length - 1).Trim()) : null);
+        }
+
+        public static AssemblyName StrToAssemblyName(string strName)
+        {
+            if (string.IsNullOrEmpty(strName) || strName[0] == '\0') return null;
+            return new AssemblyName(strName);
+        }
+
+        /// <summary>
+        /// Compares name, version, culture, architecture and public key token in that order. The
+        /// first property that the second name defines decides the result.
+        /// </summary>
+        public static bool IsSubsetOf(this AssemblyName assembly, AssemblyName otherAssembly)
+        {
+            return Match(assembly, otherAssembly,
+                a => a.Name.ToString(),
+                a => a.Version.ToString(),
+                a => a.CultureInfo.ThreeLetterISOLanguageName,
+                a => a.ProcessorArchitecture.ToString(),
+                a => BitConverter.ToString(a.GetPublicKeyToken()));
+        }
+
+        private static bool Match(AssemblyName assemblyName, AssemblyName knownName,
+            params Func<AssemblyName, object>[] properties)
+        {
+            object assmblyProperty, knownProperty;
+            // A property that throws NullReferenceException counts as undefined. If the second
+            // name defines none of them, the result is false.
+            foreach (var property in properties)
+            {
+                assmblyProperty = null;
+                knownProperty = null;
+                try
+                {
+                    assmblyProperty = property(assemblyName);
+                }
+                catch (NullReferenceException) { }
+                if (assemblyName != null)
+                {
+                    try
+                    {
+                        knownProperty = property(knownName);
+                    }
+                    catch (NullReferenceException) { }
+                    if (knownProperty != null) return assmblyProperty.Equals(knownProperty);
+                }
+            }
+            return false;
+        }
+    }
+}
