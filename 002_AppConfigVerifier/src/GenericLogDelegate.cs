@@ -1,0 +1,4 @@
+namespace AppConfigVerifier
+{
+    public delegate void GenericLogDelegate<T>(T sender, Location startLocation, Location endLocation, string message, LogType type);
+}

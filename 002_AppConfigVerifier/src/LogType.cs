@@ -1,0 +1,8 @@
+namespace AppConfigVerifier
+{
+    public enum LogType
+    {
+        Warning,
+        Error
+    }
+}
