@@ -28,11 +28,10 @@ namespace AppConfigVerifier
         {
             // Index must lie inside text, so an empty text always throws.
             if (index >= text.Length || index < 0) throw new IndexOutOfRangeException("index : " + index);
-            text = text.Substring(0, index + 1);
+            text = text.Substring(0, index);
             var reversedChars = StringExtensions.Reverse(text);
             var lastNewLineIndex = reversedChars.IndexOf(StringExtensions.Reverse(Environment.NewLine));
-            if (lastNewLineIndex == -1) lastNewLineIndex = reversedChars.Length - 1;
-            else lastNewLineIndex--;
+            if (lastNewLineIndex == -1) lastNewLineIndex = reversedChars.Length;
             var line = reversedChars.Split(new[] { StringExtensions.Reverse(Environment.NewLine) }, StringSplitOptions.None).Length - 1;
             return new Location(line, lastNewLineIndex);
         }

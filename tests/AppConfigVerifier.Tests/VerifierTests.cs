@@ -161,6 +161,17 @@ namespace AppConfigVerifier.Tests
             Assert.Equal("(6,15,6,21) Assembly : Missing not referenced in the project", Assert.Single(engine.Errors));
         }
 
+        [Theory]
+        [InlineData("<!-- ExcludeAssembly -->", "(2,3,4,5) ExcludeAssembly should have an assembly specified")]
+        [InlineData("<!-- IncludeAssembly -->", "(2,3,4,5) IncludeAssembly should have an assembly specified")]
+        [InlineData("<!-- ExcludeAssembly : -->", "(2,26,4,5)  is not an assemblyName")]
+        public void AssemblyCommentsWithoutAssemblyFailUpToTheEndOfTheFile(string comment, string error)
+        {
+            var engine = new RecordingEngine();
+            Assert.False(Verify(new[] { "<c>", "  " + comment, "  <a type=\"System.String\" />", "</c>" }, engine));
+            Assert.Equal(error, Assert.Single(engine.Errors));
+        }
+
         [Fact]
         public void LocationsAreZeroBasedLinesAndColumns()
         {
@@ -169,6 +180,8 @@ namespace AppConfigVerifier.Tests
             Assert.Equal(new Location(0, 0), Location.GetLocation(0, text));
             Assert.Equal(new Location(1, 1), Location.GetLocation(d, text));
             Assert.Equal(d, Location.GetIndex(new Location(1, 1), text));
+            // The newline that ends line 1 lies just after its last character.
+            Assert.Equal(new Location(1, 2), Location.GetLocation(text.IndexOf(Environment.NewLine, d), text));
         }
     }
 }
