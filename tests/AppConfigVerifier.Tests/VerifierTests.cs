@@ -22,12 +22,17 @@ namespace AppConfigVerifier.Tests
 
             public void LogErrorEvent(BuildErrorEventArgs e)
             {
-                Errors.Add("(" + e.LineNumber + "," + e.ColumnNumber + "," + e.EndLineNumber + "," + e.EndColumnNumber + ") " + e.Message);
+                Errors.Add(Format(e.LineNumber, e.ColumnNumber, e.EndLineNumber, e.EndColumnNumber, e.Message));
             }
 
             public void LogWarningEvent(BuildWarningEventArgs e)
             {
-                Warnings.Add("(" + e.LineNumber + "," + e.ColumnNumber + "," + e.EndLineNumber + "," + e.EndColumnNumber + ") " + e.Message);
+                Warnings.Add(Format(e.LineNumber, e.ColumnNumber, e.EndLineNumber, e.EndColumnNumber, e.Message));
+            }
+
+            private static string Format(int line, int column, int endLine, int endColumn, string message)
+            {
+                return "(" + line + "," + column + "," + endLine + "," + endColumn + ") " + message;
             }
 
             public void LogMessageEvent(BuildMessageEventArgs e) { }
