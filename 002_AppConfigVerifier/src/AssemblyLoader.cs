@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 
 namespace AppConfigVerifier
@@ -17,6 +18,7 @@ namespace AppConfigVerifier
         /// </summary>
         public bool HasType(string assemblyPath, string typeName)
         {
+            if (!File.Exists(assemblyPath)) throw new FileNotFoundException("Assembly file not found", assemblyPath);
             // The assembly that defines object (System.Private.CoreLib on .NET, mscorlib on .NET
             // Framework) serves as the core assembly.
             var coreAssembly = typeof(object).Assembly;

@@ -277,7 +277,8 @@ namespace AppConfigVerifier
         public InclusionExclusionRuleSetCreator(string[] references, string[] defaultReferences)
         {
             // Both dictionaries are keyed by AssemblyName, which uses reference equality, so
-            // duplicate paths do not throw. Files that are not assemblies are skipped.
+            // duplicate paths do not throw. Files that are not assemblies are skipped; a missing
+            // file is kept under its file name, so the lookups report it.
             FillDictionary(references.Union(defaultReferences).ToArray(), _AssembliesDictionary);
             FillDictionary(defaultReferences, _DefaultAssembliesDictionary);
         }
@@ -292,6 +293,10 @@ namespace AppConfigVerifier
                     assmName = AssemblyName.GetAssemblyName(assmPath);
                 }
                 catch (BadImageFormatException) { }
+                catch (IOException) when (!File.Exists(assmPath))
+                {
+                    assmName = new AssemblyName(Path.GetFileNameWithoutExtension(assmPath));
+                }
                 if (assmName != null)
                 {
                     dictionary.Add(assmName, assmPath);

@@ -19,8 +19,8 @@ namespace AppConfigVerifier
         }
 
         /// <summary>
-        /// Compares name, version, culture, architecture and public key token in that order. The
-        /// first property that the second name defines decides the result.
+        /// Compares name, version, culture, architecture and public key token. Every property that
+        /// both names define must be equal.
         /// </summary>
         public static bool IsSubsetOf(this AssemblyName assembly, AssemblyName otherAssembly)
         {
@@ -28,16 +28,16 @@ namespace AppConfigVerifier
                 a => a.Name.ToString(),
                 a => a.Version.ToString(),
                 a => a.CultureInfo.ThreeLetterISOLanguageName,
-                a => a.ProcessorArchitecture.ToString(),
-                a => BitConverter.ToString(a.GetPublicKeyToken()));
+                a => a.ProcessorArchitecture == ProcessorArchitecture.None ? null : a.ProcessorArchitecture.ToString(),
+                a => a.GetPublicKeyToken() == null ? null : BitConverter.ToString(a.GetPublicKeyToken()));
         }
 
         private static bool Match(AssemblyName assemblyName, AssemblyName knownName,
             params Func<AssemblyName, object>[] properties)
         {
             object assmblyProperty, knownProperty;
-            // A property that throws NullReferenceException counts as undefined. If the second
-            // name defines none of them, the result is false.
+            // A property that is null or throws NullReferenceException counts as undefined. If
+            // either name is null, the result is false.
             foreach (var property in properties)
             {
                 assmblyProperty = null;
@@ -54,10 +54,10 @@ namespace AppConfigVerifier
                         knownProperty = property(knownName);
                     }
                     catch (NullReferenceException) { }
-                    if (knownProperty != null) return assmblyProperty.Equals(knownProperty);
+                    if (knownProperty != null && assmblyProperty != null && !assmblyProperty.Equals(knownProperty)) return false;
                 }
             }
-            return false;
+            return assemblyName != null && knownName != null;
         }
     }
 }

@@ -111,19 +111,32 @@ namespace AppConfigVerifier.Tests
         public void TypesWithoutAssemblyAreSearchedInDefaultAssembliesAndCoreLibrary()
         {
             var engine = new RecordingEngine();
-            Assert.False(Verify(new[] { "<a type=\"System.String\" />", "<a type=\"AppConfigVerifier.Location\" />", "<a type=\"System.Strin\" />" }, engine, LibraryPath));
+            var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Gone.dll");
+            Assert.False(Verify(new[] { "<a type=\"System.String\" />", "<a type=\"AppConfigVerifier.Location\" />", "<a type=\"System.Strin\" />" }, engine, missing, LibraryPath));
             Assert.Equal("(3,10,3,10) No type System.Strin found in default assemblies", Assert.Single(engine.Errors));
+            Assert.Equal("(1,10,1,10) Default assembly not found : " + missing, engine.Warnings[0]);
         }
 
         [Fact]
         public void AssemblyQualifiedTypesAreFoundOnlyInsideTheirReferencedAssembly()
         {
             var engine = new RecordingEngine();
-            Assert.False(Verify(new[] { "<a type=\"AppConfigVerifier.Location, AppConfigVerifier\" />", "<a type=\"AppConfigVerifier.Nope, AppConfigVerifier\" />", "<a type=\"N.T,  Missing\" />" }, engine));
+            var missing = Path.Combine(Path.GetTempPath(), "Gone.dll");
+            Assert.False(Verify(new[]
+            {
+                "<a type=\"AppConfigVerifier.Location, AppConfigVerifier\" />",
+                "<a type=\"AppConfigVerifier.Nope, AppConfigVerifier\" />",
+                "<a type=\"N.T,  Missing\" />",
+                "<a type=\"AppConfigVerifier.Location, AppConfigVerifier, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null\" />",
+                "<a type=\"AppConfigVerifier.Location, AppConfigVerifier, Version=9.0.0.0\" />",
+                "<a type=\"N.T, Gone\" />"
+            }, engine, missing));
             Assert.Equal(new[]
             {
                 "(2,10,2,10) AppConfigVerifier.Nope was not found inside AppConfigVerifier",
-                "(3,16,3,22) Assembly : Missing not referenced in the project"
+                "(3,16,3,22) Assembly : Missing not referenced in the project",
+                "(5,38,5,71) Assembly : AppConfigVerifier, Version=9.0.0.0 not referenced in the project",
+                "(6,15,6,18) Gone is referenced by the project but not found at " + missing
             }, engine.Errors);
         }
 
