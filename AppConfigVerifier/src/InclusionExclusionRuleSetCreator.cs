@@ -205,12 +205,12 @@ namespace AppConfigVerifier
                         SearchTypeInDefaultAssemblies(type.TypeName, context, loader);
                         return;
                     }
-                    // i is the offset of the assembly part inside the type name, past the comma
-                    // and any spaces; errors about the assembly point there.
-                    var i = context.Token.TypeName.IndexOf(',') + 1;
-                    while (context.Token.TypeName[i] == ' ') i++;
+                    // assemblyIndex is the offset of the assembly part inside the type name, past the
+                    // comma and any spaces; errors about the assembly point there.
+                    var assemblyIndex = context.Token.TypeName.IndexOf(',') + 1;
+                    while (context.Token.TypeName[assemblyIndex] == ' ') assemblyIndex++;
 
-                    AssemblyName coAssembly = null;
+                    AssemblyName referencedAssembly = null;
                     var definitionAssembly = type.AssemblyName;
                     // The first known reference whose name matches the reference's defined fields
                     // is used.
@@ -218,25 +218,25 @@ namespace AppConfigVerifier
                     {
                         if (Utility.IsSubsetOf(definitionAssembly, asmName))
                         {
-                            coAssembly = asmName;
+                            referencedAssembly = asmName;
                             break;
                         }
                     }
-                    if (coAssembly == null)
+                    if (referencedAssembly == null)
                     {
-                        context.Log.Send("Assembly : " + definitionAssembly.ToString() + " not referenced in the project", i, LogType.Error);
+                        context.Log.Send("Assembly : " + definitionAssembly.ToString() + " not referenced in the project", assemblyIndex, LogType.Error);
                         return;
                     }
                     
                     var hasType = false;
                     try
                     {
-                        var assmPath = _creator._AssembliesDictionary[coAssembly];
+                        var assmPath = _creator._AssembliesDictionary[referencedAssembly];
                         hasType = loader.HasType(assmPath, type.TypeName);
                     }
                     catch (FileNotFoundException)
                     {
-                        context.Log.Send(coAssembly + " is referenced by the project but not found at " + _creator._AssembliesDictionary[coAssembly], i, LogType.Error);
+                        context.Log.Send(referencedAssembly + " is referenced by the project but not found at " + _creator._AssembliesDictionary[referencedAssembly], assemblyIndex, LogType.Error);
                         return;
                     }
                     if (!hasType)

@@ -6,16 +6,16 @@ namespace AppConfigVerifier
     /// </summary>
     public class LocalContext : IExtensibleObject
     {
-        private readonly TypeToken _Type;
+        private readonly TypeToken _Token;
         private readonly ExtensionRepository _Extensions;
         private readonly Logger<LocalContext> _Log;
         private readonly GlobalInfo _GlobalInfo;
 
-        public LocalContext(TypeToken type, GlobalInfo globalInfo)
+        public LocalContext(TypeToken token, GlobalInfo globalInfo)
         {
             _GlobalInfo = globalInfo;
-            _Type = type;
-            _Log = new Logger<LocalContext>(this, type.TypeName);
+            _Token = token;
+            _Log = new Logger<LocalContext>(this, token.TypeName);
             _Log.LogReceived += _Log_LogReceived;
             _Extensions = new ExtensionRepository(this);
         }
@@ -26,18 +26,16 @@ namespace AppConfigVerifier
         /// </summary>
         void _Log_LogReceived(LocalContext sender, Location startLocation, Location endLocation, string message, LogType type)
         {
-            var filestartLocation = GetFileLocation(startLocation);
-            var fileendLocation = GetFileLocation(endLocation); 
-            _GlobalInfo.Log.Send(message, filestartLocation, fileendLocation, type);
+            _GlobalInfo.Log.Send(message, GetFileLocation(startLocation), GetFileLocation(endLocation), type);
         }
 
         public Logger<LocalContext> Log { get { return _Log; } }
 
         public GlobalInfo GlobalInfo { get { return _GlobalInfo; } }
 
-        public TypeToken Token { get { return _Type; } }
+        public TypeToken Token { get { return _Token; } }
 
-        public string TypeName { get { return _Type.TypeName; } }
+        public string TypeName { get { return _Token.TypeName; } }
 
         /// <summary>
         /// On line 0 the column is offset by the token's column; on later lines the column is taken
@@ -48,11 +46,11 @@ namespace AppConfigVerifier
             Location location;
             if (localLocation.Line == 0)
             {
-                location = new Location(_Type.Location.Line, _Type.Location.Column + localLocation.Column);
+                location = new Location(_Token.Location.Line, _Token.Location.Column + localLocation.Column);
             }
             else
             {
-                location = new Location(_Type.Location.Line + localLocation.Line, localLocation.Column);
+                location = new Location(_Token.Location.Line + localLocation.Line, localLocation.Column);
             }
             return location;
         }

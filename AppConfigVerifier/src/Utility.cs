@@ -35,16 +35,16 @@ namespace AppConfigVerifier
         private static bool Match(AssemblyName assemblyName, AssemblyName knownName,
             params Func<AssemblyName, object>[] properties)
         {
-            object assmblyProperty, knownProperty;
+            object assemblyProperty, knownProperty;
             // A property that is null or throws NullReferenceException counts as undefined. If
             // either name is null, the result is false.
             foreach (var property in properties)
             {
-                assmblyProperty = null;
+                assemblyProperty = null;
                 knownProperty = null;
                 try
                 {
-                    assmblyProperty = property(assemblyName);
+                    assemblyProperty = property(assemblyName);
                 }
                 catch (NullReferenceException) { }
                 if (assemblyName != null)
@@ -54,7 +54,7 @@ namespace AppConfigVerifier
                         knownProperty = property(knownName);
                     }
                     catch (NullReferenceException) { }
-                    if (knownProperty != null && assmblyProperty != null && !assmblyProperty.Equals(knownProperty)) return false;
+                    if (knownProperty != null && assemblyProperty != null && !assemblyProperty.Equals(knownProperty)) return false;
                 }
             }
             return assemblyName != null && knownName != null;
