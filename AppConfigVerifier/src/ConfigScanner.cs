@@ -14,7 +14,7 @@ namespace AppConfigVerifier
         {
             return
                 (from m in Regex.Matches(content, "type=\"([^\"]+)\"").OfType<Match>()
-                 select new TypeToken(Location.GetLocation(m.Groups[1].Index, content), m.Groups[1].Value.Trim())).AsEnumerable();
+                 select new TypeToken(Location.GetLocation(m.Groups[1].Index, content), m.Groups[1].Value.Trim()));
         }
     }
 }

@@ -102,8 +102,7 @@ namespace AppConfigVerifier
             {
                 var token = new RuleToken();
                 token.Location = Location.GetLocation(m.Index, content);
-                var typeRegex = m.Groups["TypeRegex"];
-                token.Rule = GetRule(m, m.Groups["ExclusionType"], typeRegex, token.Location);
+                token.Rule = GetRule(m, m.Groups["ExclusionType"], m.Groups["TypeRegex"], token.Location);
                 return token;
             }
 

@@ -25,7 +25,7 @@ namespace AppConfigVerifier
         public static bool IsSubsetOf(this AssemblyName assembly, AssemblyName otherAssembly)
         {
             return Match(assembly, otherAssembly,
-                a => a.Name.ToString(),
+                a => a.Name,
                 a => a.Version.ToString(),
                 a => a.CultureInfo.ThreeLetterISOLanguageName,
                 a => a.ProcessorArchitecture == ProcessorArchitecture.None ? null : a.ProcessorArchitecture.ToString(),
